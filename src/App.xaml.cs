@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RealOptionsTool
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,30 @@
+using RealOptionsTool.Model;
+using RealOptionsTool.ViewModel;
+
+namespace RealOptionsTool.Tests
+{
+    /// <summary>
+    /// Starts the main window's view model and makes a tree through its "New tree..." command, with
+    /// the parameters window answered by OK on the given values.
+    /// </summary>
+    static class Trees
+    {
+        public static MainWindowViewModel New(double S, double X, double T, int n, double r, double o2, OptionTypes type = OptionTypes.Call)
+        {
+            var window = new MainWindowViewModel();
+            window.AskParameters = parameters =>
+            {
+                parameters.StartPriceS = S;
+                parameters.InvestmentPriceX = X;
+                parameters.LifetimeT = T;
+                parameters.NumberOfPeriodsN = n;
+                parameters.RiskFreeRateR = r;
+                parameters.SquareVolatilityO2 = o2;
+                parameters.OptionType = type;
+                return true;
+            };
+            window.NewTreeCommand.Execute(null);
+            return window;
+        }
+    }
+}
