@@ -1,6 +1,9 @@
 using RealOptionsTool.Model;
 using RealOptionsTool.ViewModel;
 
+// Tests share the static residual annuities and decimal places settings, so they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RealOptionsTool.Tests
 {
     /// <summary>
