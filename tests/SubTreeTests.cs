@@ -78,5 +78,18 @@ namespace RealOptionsTool.Tests
             Assert.All(repainted, box => Assert.Equal(subRoot.ColorOfNodes, box.Color));
             Assert.All(window.Nodes.Except(repainted), box => Assert.Equal(mainColor, box.Color));
         }
+
+        [Fact]
+        public void ParentRollsBackFromSubTreeRootsOnTopOfAPeriod()
+        {
+            var window = Trees.New(S: 100, X: 100, T: 2, n: 2, r: 0.05, o2: 0.04);
+            Node up = window.Project.Root.UpperSucc;
+            RootNode top = NewSubTree(window, up.UpperSucc, X: 90);
+            RootNode middle = NewSubTree(window, up.LowerSucc, X: 80);
+            double p = up.Parameters.ProbabilityP;
+
+            Assert.Equal((up.UpperSucc, up.LowerSucc), ((Node)top, (Node)middle));
+            Assert.Equal(System.Math.Max(up.InnerValue, (p * top.RealOptionValue + (1 - p) * middle.RealOptionValue) / 1.05), up.RealOptionValue, 10);
+        }
     }
 }

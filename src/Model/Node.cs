@@ -126,6 +126,8 @@ namespace RealOptionsTool.Model
             }
             else if (NodeAbove == null)
             {
+                // A sub-tree root on top of the next period still rolls that period back.
+                UpperSucc?.CalculateOptionValuesForPeriod();
                 CalculateOptionValuesForPeriod();
             }
             return;
