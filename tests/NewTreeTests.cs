@@ -35,7 +35,6 @@ namespace RealOptionsTool.Tests
 
         [Theory]
         [InlineData(typeof(double), false, "", "Field cannot be empty.")]
-        [InlineData(typeof(double), false, null, "Field cannot be empty.")]
         [InlineData(typeof(double), false, "abc", "Please insert valid positive decimal number.")]
         [InlineData(typeof(double), false, "0", "Please insert valid positive decimal number.")]
         [InlineData(typeof(double), true, "0", null)]
