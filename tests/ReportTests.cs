@@ -12,19 +12,6 @@ namespace RealOptionsTool.Tests
 {
     public class ReportTests
     {
-        /// <summary>
-        /// A two-period tree with sub-trees from the two top nodes of its last period: the trees
-        /// overlap, so the second is collapsed and goes to a second sheet.
-        /// </summary>
-        static MainWindowViewModel TreeWithOverlappingSubTrees()
-        {
-            var window = Trees.New(S: 100, X: 100, T: 2, n: 2, r: 0.05, o2: 0.04);
-            window.AskParameters = parameters => true;
-            foreach (Node node in new[] { window.Project.Root.UpperSucc.UpperSucc, window.Project.Root.UpperSucc.LowerSucc })
-                window.NewSubTreeCommand.Execute(window.Nodes.Single(box => box.Node == node));
-            return window;
-        }
-
         static XLWorkbook Report(MainWindowViewModel window, TypeOfReport type)
         {
             string file = Path.Combine(Path.GetTempPath(), "RealOptionsTool-" + type + ".xlsx");
@@ -42,7 +29,7 @@ namespace RealOptionsTool.Tests
         [Fact]
         public void ReportWritesEachTreeWithItsColoursAndOverlappingTreesOnNumberedSheets()
         {
-            var window = TreeWithOverlappingSubTrees();
+            var window = Trees.WithOverlappingSubTrees();
             RootNode root = window.Project.Root;
             var second = (RootNode)root.UpperSucc.LowerSucc;
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using RealOptionsTool.Model;
 using RealOptionsTool.ViewModel;
 
@@ -27,6 +28,19 @@ namespace RealOptionsTool.Tests
                 return true;
             };
             window.NewTreeCommand.Execute(null);
+            return window;
+        }
+
+        /// <summary>
+        /// A two-period tree with sub-trees from the two top nodes of its last period: the trees
+        /// overlap, so the first is collapsed when the second is made.
+        /// </summary>
+        public static MainWindowViewModel WithOverlappingSubTrees()
+        {
+            var window = New(S: 100, X: 100, T: 2, n: 2, r: 0.05, o2: 0.04);
+            window.AskParameters = parameters => true;
+            foreach (Node node in new[] { window.Project.Root.UpperSucc.UpperSucc, window.Project.Root.UpperSucc.LowerSucc })
+                window.NewSubTreeCommand.Execute(window.Nodes.Single(box => box.Node == node));
             return window;
         }
     }
