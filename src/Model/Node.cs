@@ -24,7 +24,7 @@ namespace RealOptionsTool.Model
             {
                 // Call: max(S - X, 0); put: max(X - S, 0). For example, S = 120 and X = 100 give a
                 // call value of 20 and a put value of 0.
-                return (OptionTypes)Parameters.OptionType == OptionTypes.Call ?
+                return Parameters.OptionType == OptionTypes.Call ?
                     Math.Max(PriceValue - Parameters.InvestmentPriceX, 0) :
                     Math.Max(Parameters.InvestmentPriceX - PriceValue, 0);
             }

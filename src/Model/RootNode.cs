@@ -42,7 +42,7 @@ namespace RealOptionsTool.Model
             Collapsed = false;
             GenerateColorToRender();
             if (root == null)
-                this.MyRoot = (this as RootNode);
+                this.MyRoot = this;
             Converter = null;
         }
 
@@ -79,7 +79,7 @@ namespace RealOptionsTool.Model
         public void GenerateColorToRender()
         {
             Color appropriateColor = new Color();
-            appropriateColor.A = (byte)255;
+            appropriateColor.A = 255;
             // Each channel stays between 127 and 254, which keeps the node colours light.
             appropriateColor.R = (byte)(_random.Next(128) + 127);
             appropriateColor.B = (byte)(_random.Next(128) + 127);
