@@ -190,8 +190,7 @@ namespace RealOptionsTool.Model
         public static Func<Node, double> GetDoublePropetyGetterDelegate(String propertyName)
         {
             PropertyInfo propertyInfo = typeof(Node).GetProperty(propertyName);
-            Func<Node, double> fOpenGeneric = (Func<Node, double>)Delegate.CreateDelegate(typeof(Func<Node, double>), null, propertyInfo.GetGetMethod());
-            return fOpenGeneric;
+            return (Func<Node, double>)Delegate.CreateDelegate(typeof(Func<Node, double>), null, propertyInfo.GetGetMethod());
         }
     }
 }
