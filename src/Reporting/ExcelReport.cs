@@ -46,7 +46,7 @@ namespace RealOptionsTool.Reporting
             // With 2 decimal places the format becomes "### ### ### ##0.00", so cells show grouped
             // digits and two decimals.
             if (NodeViewModel.DecimalPlaces > 0)
-                _CellFormat = "### ### ### ##0." + new string('0', NodeViewModel.DecimalPlaces);
+                _CellFormat = DEFAULT_FORMAT + "." + new string('0', NodeViewModel.DecimalPlaces);
             else _CellFormat = DEFAULT_FORMAT;
 
 
